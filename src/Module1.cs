@@ -4,7 +4,18 @@ using System.Security;
 //Provide managed wrappers for native unmanaged methods.
 internal partial class Module1
 {
+    // The shared handle of the wrappers. The library's caller sets it, typically to what
+    // ush_open_handle returns; nothing in the library sets it.
+    internal static uint gCvHandle;
+
+    // The last native code saved by a wrapper, read by ush_get_return_code.
+    internal static uint gUshReturnCode;
+
     #region Native methods
+
+    [DllImport("ush.dll", CallingConvention = CallingConvention.Cdecl)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern uint ush_init(bool bInit);
 
     [DllImport("ush.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
@@ -158,6 +169,24 @@ internal partial class Module1
             return_code = false;
         }
         return return_code;
+    }
+
+    /// <summary>
+    /// Opens a new handle with no app id, user id or passphrase and returns it, or 0 when cv_open
+    /// fails. The native code is kept in gUshReturnCode; gCvHandle is not touched.
+    /// </summary>
+    internal static unsafe uint ush_open_handle()
+    {
+        uint ushReturnCode;
+        uint cvHandle = 0;
+
+        ushReturnCode = cv_open(0, null, null, null, &cvHandle);
+        gUshReturnCode = ushReturnCode;
+        if (ushReturnCode != 0)
+        {
+            cvHandle = 0;
+        }
+        return cvHandle;
     }
 
     /// <summary>
