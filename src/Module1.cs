@@ -214,7 +214,7 @@ internal partial class Module1
         bool return_code;
         uint ushReturnCode = ush_init(false);
         gUshReturnCode = ushReturnCode;
-        if (ushReturnCode != 0)
+        if (ushReturnCode == 0)
         {
             return_code = true;
         }
@@ -286,11 +286,9 @@ internal partial class Module1
                 return_code = false;
             }
         }
-        // Enabling passes 0 to cv_enable_and_lock_radio, and ush_disable_devices passes 1 for the
-        // same bit. The argument is the opposite of the enable or disable being asked for.
         if ((enableMsk & 0x40) != 0)   //radio lock
         {
-            ushReturnCode = cv_enable_and_lock_radio(cvHandle, 0);
+            ushReturnCode = cv_enable_and_lock_radio(cvHandle, 1);
             gUshReturnCode = ushReturnCode;
             if (ushReturnCode != 0)
             {
@@ -341,7 +339,7 @@ internal partial class Module1
         }
         if ((disableMsk & 0x40) != 0)  //radio lock
         {
-            ushReturnCode = cv_enable_and_lock_radio(cvHandle, 1);
+            ushReturnCode = cv_enable_and_lock_radio(cvHandle, 0);
             gUshReturnCode = ushReturnCode;
             if (ushReturnCode != 0)
             {
