@@ -99,7 +99,7 @@ internal partial class Module1
 
     [DllImport("ush.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint cv_diag_ind_test(uint cvHandle, uint cvApp, uint tmdId, /*[out]*/td_cv_diag_cmd_ind_status* pCmdIndStatus);
+    public static extern unsafe uint cv_diag_ind_test(uint cvHandle, uint cvApp, uint cmdId, /*[out]*/td_cv_diag_cmd_ind_status* pCmdIndStatus);
 
     #endregion
 
@@ -110,8 +110,7 @@ internal partial class Module1
     /// </summary>
     internal static double ush_difftime64(long time1, long time2)
     {
-        double diff = _difftime64(time1, time2);
-        return diff;
+        return _difftime64(time1, time2);
     }
 
     /// <summary>
@@ -119,8 +118,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe long ush_time64(long* timeptr)
     {
-        long time = _time64(timeptr);
-        return time;
+        return _time64(timeptr);
     }
 
     /// <summary>
@@ -128,8 +126,7 @@ internal partial class Module1
     /// </summary>
     internal static uint ush_get_return_code()
     {
-        uint ushReturnCode = gUshReturnCode;
-        return ushReturnCode;
+        return gUshReturnCode;
     }
 
     /// <summary>
@@ -141,7 +138,6 @@ internal partial class Module1
         uint ushReturnCode;
         bool return_code;
         uint cvHandle = gCvHandle;
-        ushReturnCode = 0;
         return_code = true;
 
         ushReturnCode = cv_enable_radio(cvHandle, (byte)radio);
@@ -253,7 +249,6 @@ internal partial class Module1
         uint ushReturnCode;
         bool return_code;
         uint cvHandle = gCvHandle;
-        ushReturnCode = 0;
         return_code = true;
 
         // gUshReturnCode is overwritten by each call, so after a mixed result it holds the code of
@@ -299,15 +294,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same bit layout and order as ush_disable_devices' counterpart ush_enable_devices, with each
-    /// flag sent as 0. The same rules apply to empty masks and to gUshReturnCode.
+    /// Same bit layout and order as ush_enable_devices, with each flag sent as 0.
+    /// The same rules apply to empty masks and to gUshReturnCode.
     /// </summary>
     internal static bool ush_disable_devices(uint disableMsk)
     {
         uint ushReturnCode;
         bool return_code;
         uint cvHandle = gCvHandle;
-        ushReturnCode = 0;
         return_code = true;
 
         if ((disableMsk & 0x2) != 0)   //smartcard
@@ -358,7 +352,6 @@ internal partial class Module1
         uint ushReturnCode;
         bool return_code;
         uint cvHandle = gCvHandle;
-        ushReturnCode = 0;
         return_code = true;
 
         ushReturnCode = cv_set_radio_present(cvHandle, (byte)present);
@@ -377,7 +370,7 @@ internal partial class Module1
     internal static bool ush_enable_only_radio_mode_volatile(uint onlyRadioMode)
     {
         bool return_code;
-        uint ushReturnCode = 0;
+        uint ushReturnCode;
         return_code = true;
 
         ushReturnCode = CSS_SetCVOnlyRadioModeVolatile((byte)onlyRadioMode);
